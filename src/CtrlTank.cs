@@ -1,4 +1,5 @@
 using UnityEngine;
+using battle;
 
 //客户端自身控制的坦克，需要映射输入到坦克，发回同步信息发送给其它客户端
 public class CtrlTank : BaseTank

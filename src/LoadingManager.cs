@@ -1,6 +1,5 @@
 using UnityEngine;
 using login;
-using game;
 
 public class LoadingManager {
     public static LoadingPanel panel;

@@ -2,6 +2,7 @@ using System.Collections;
 using System.Collections.Generic;
 using UnityEngine;
 using sync;
+using battle;
 
 /// <summary>
 /// One received sync message together with its precomputed pose, queued for interpolated replay.
