@@ -186,7 +186,7 @@ public class BaseTank : MonoBehaviour
     }
 
     //被攻击回调
-    public void Attacked(BaseTank attTank, float damage, float hp)
+    public virtual void Attacked(BaseTank attTank, float damage, float hp)
     {
         if (BattleManager.status != BattleManager.Status.BATTLE)
             return;

@@ -157,9 +157,9 @@ public class BattleManager {
 
     public static void OnMsgLeave(params object[] para) {
         battle.MsgLeave msg = (battle.MsgLeave)para[0];
-        // A result of 0 means the leave was accepted. Otherwise the error is shown and the battle
+        // A result of 1 means the leave was accepted. Otherwise the error is shown and the battle
         // stays open.
-        if (msg.result == 0) {
+        if (msg.result == 1) {
             BattleManager.Close();
         } else {
             AlertManager.Open(msg.err);

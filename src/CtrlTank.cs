@@ -109,10 +109,9 @@ public class CtrlTank : BaseTank
     }
 
     /// <summary>
-    /// Hides the base method rather than overriding it. The engine sound stops only when the call
-    /// is made through a CtrlTank reference.
+    /// Overrides the base method, so the engine sound stops however the tank is reached.
     /// </summary>
-    new public void Attacked(BaseTank attTank, float damage, float hp)
+    public override void Attacked(BaseTank attTank, float damage, float hp)
     {
         base.Attacked(attTank, damage, hp);
         if (IsDie())

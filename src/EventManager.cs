@@ -109,10 +109,14 @@ public class EventManager
             }
             else
             {
-                evHandle.para = para;
+                // Each call queues its own copy, so two events queued before a frame keep their own para.
+                EventHandle queued = new EventHandle();
+                queued.weakObjRef = evHandle.weakObjRef;
+                queued.listener = evHandle.listener;
+                queued.para = para;
                 lock (queue)
                 {
-                    queue.Enqueue(evHandle);
+                    queue.Enqueue(queued);
                 }
             }
 

@@ -36,6 +36,7 @@ public class Main : MonoBehaviour
     {
         // Events are handled before input and battle updates each frame.
         EventManager.Update();
+        NetManager.Update();
         InputManager.Update();
 
         BattleManager.Update();

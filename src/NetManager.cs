@@ -128,7 +128,7 @@ public static class NetManager
 	public static void Init()
     {
 		// Bound to Main.inst, so the pong listener stays registered as long as that object lives.
-		AddMsgListener("MsgPong", Main.inst, OnMsgPong);
+		AddMsgListener<MsgPong>(Main.inst, OnMsgPong);
 	}
 	private static void InitState()
 	{

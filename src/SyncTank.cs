@@ -82,7 +82,7 @@ public class SyncTank : BaseTank
     }
 
     //被攻击回调
-    new public void Attacked(BaseTank attTank, float damage, float hp)
+    public override void Attacked(BaseTank attTank, float damage, float hp)
     {
         base.Attacked(attTank, damage, hp);
         //让坦克转向对方

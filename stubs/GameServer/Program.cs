@@ -3,17 +3,16 @@
 using System;
 using System.Threading;
 
-namespace GameServer
+namespace GameServer;
+
+public static class Program
 {
-    public static class Program
+    public static void Main(string[] args)
     {
-        public static void Main(string[] args)
-        {
-            int port = args.Length > 0 ? int.Parse(args[0]) : 0;
-            Server server = new Server();
-            port = server.Start(port);
-            Console.WriteLine("listening on 127.0.0.1:" + port);
-            Thread.Sleep(Timeout.Infinite);
-        }
+        int port = args.Length > 0 ? int.Parse(args[0]) : 0;
+        Server server = new Server();
+        port = server.Start(port);
+        Console.WriteLine("listening on 127.0.0.1:" + port);
+        Thread.Sleep(Timeout.Infinite);
     }
 }

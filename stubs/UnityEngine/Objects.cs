@@ -149,6 +149,15 @@ namespace UnityEngine
             }
             return default(T);
         }
+        public T[] GetComponents<T>()
+        {
+            var list = new List<T>();
+            foreach (Component c in components)
+            {
+                if (c is T && !c.destroyed) list.Add((T)(object)c);
+            }
+            return list.ToArray();
+        }
         public Component GetComponent(Type type)
         {
             foreach (Component c in components)
