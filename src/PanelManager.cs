@@ -165,10 +165,10 @@ public static class PanelManager
 
         ResManager.LoadPrefab(panel.skinPath, Main.inst, (skinPrefab, path) =>
         {
-            // The panel was closed before its skin arrived; drop the load and skip closeMask,
-            // because Close already ran.
+            // The panel was closed before its skin arrived; drop the load and its mask.
             if (!panels.ContainsKey(name))
             {
+                closeMask();
                 if (panel.unloadPrefab) ResManager.Unload(panel.skinPath);
                 return;
             }

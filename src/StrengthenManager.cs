@@ -51,7 +51,8 @@ public class StrengthenManager
 		if (msg.result == 0) {
 			//success
 			AlertManager.Tip ("强化成功");
-			//成功则刷新信息
+			//成功则刷新信息, the reply closes the scene mask
+			PanelManager.openSceneMask ();
 			HomeManager.ReqMsgGetInfo ();
 		} else {
 			AlertManager.Tip (msg.err);
