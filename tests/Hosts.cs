@@ -92,15 +92,8 @@ public sealed class Client : IDisposable
         Send("wait " + wait, "show");
         Expect("-- screen");
         var sb = new StringBuilder();
-        lock (lines)
-        {
-            while (true)
-            {
-                string line = Expect("");
-                if (line == "--") return sb.ToString();
-                sb.AppendLine(line);
-            }
-        }
+        for (string line = Expect(""); line != "--"; line = Expect("")) sb.AppendLine(line);
+        return sb.ToString();
     }
 
     // Waits until `show` lists text, up to the given seconds.
@@ -118,10 +111,12 @@ public sealed class Client : IDisposable
     // A new account registered and logged in: the home screen is up.
     public string Register(string account)
     {
-        Send("click LoginBox/RegisterBtn", "wait 0.5",
-            "type RegisterPanel(Clone)/IdInput " + account, "type RegisterPanel(Clone)/PwInput pw", "type RegisterPanel(Clone)/RepInput pw",
+        ShowUntil("LoginBox/RegisterBtn");
+        Send("click LoginBox/RegisterBtn");
+        ShowUntil("RegisterPanel(Clone)/RegisterBtn");
+        Send("type RegisterPanel(Clone)/IdInput " + account, "type RegisterPanel(Clone)/PwInput pw", "type RegisterPanel(Clone)/RepInput pw",
             "click RegisterPanel(Clone)/RegisterBtn");
-        Expect("recv login.MsgRegister");
+        ShowUntil("AlertPanel(Clone)/Text");
         return account;
     }
 
