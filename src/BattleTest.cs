@@ -12,8 +12,9 @@ public class BattleTest : MonoBehaviour {
     }
 
     private IEnumerator Process() {
-        PanelManager.CloseAll();
+        // Waits for the loading, so the login screen it brings is closed too.
         yield return new WaitForSeconds(0.2f);
+        PanelManager.CloseAll();
 
         // Must match tanks[0].playerID and rh1.hostID. This makes tank 123 the player's tank and
         // this client the host of robot 456.

@@ -57,6 +57,8 @@ public class LoginPanel:BasePanel
     }
     public void Update()
     {
+        // The skin loads a frame or more after the panel is added.
+        if (skin == null) return;
         // Slow breathing scale of 1.0 to 1.2, with rate jumping to 500 when ceil(time*2) is a
         // multiple of 10, once every five seconds.
         float rate = Mathf.Ceil(Time.time*2) % 10==0? 500f:0.1f;
