@@ -58,6 +58,11 @@ public sealed class Client : IDisposable
         process.BeginOutputReadLine();
     }
 
+    public List<string> Lines()
+    {
+        lock (lines) return new List<string>(lines);
+    }
+
     public void Send(params string[] commands)
     {
         foreach (string c in commands) process.StandardInput.WriteLine(c);
