@@ -23,6 +23,7 @@ public class BattleJobTests
         c.Send("click Box/CtrlBox/CreateButton");
         c.ShowUntil("StartButton");
         c.Send("click RoomPanel(Clone)/Box/CtrlBox/StartButton");
+        c.ShowUntil("AimPanel(Clone)/Box");
         return c.ShowUntil("JoystickPanel(Clone)/FireBtn");
     }
 

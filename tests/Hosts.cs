@@ -147,6 +147,7 @@ public sealed class GameHost
 {
     public static readonly Lazy<GameHost> Instance = new Lazy<GameHost>(() => new GameHost());
     readonly BlockingCollection<Action> work = new BlockingCollection<Action>();
+    public UnityEngine.UI.Slider loadingBar;
 
     GameHost()
     {
@@ -156,7 +157,13 @@ public sealed class GameHost
             foreach (Action a in work.GetConsumingEnumerable()) a();
         }) { IsBackground = true }.Start();
         Do(() => Player.BuildScene(new string[0]));
-        Assert.True(Until(() => PanelManager.GetPanel<LoginPanel>() != null && PanelManager.GetPanel<LoginPanel>().skin));
+        // the loading bar, kept while its panel lives; the panel closes as the login screen opens
+        Assert.True(Until(() =>
+        {
+            LoadingPanel loading = LoadingManager.panel;
+            if (loading && loading.skin) loadingBar = loading.skin.transform.Find("Bar").GetComponent<UnityEngine.UI.Slider>();
+            return PanelManager.GetPanel<LoginPanel>() != null && PanelManager.GetPanel<LoginPanel>().skin;
+        }));
     }
 
     public T Call<T>(Func<T> f)
@@ -172,11 +179,13 @@ public sealed class GameHost
 
     public void Do(Action a) { Call(() => { a(); return 0; }); }
 
+    public bool Net(Func<bool> cond) { return Until(cond, 10, 33); }
+
     public void Frames(int n) { Do(() => { for (int i = 0; i < n; i++) PlayerLoop.Frame(Player.FrameTime); }); }
 
-    // Frames until cond holds, at most the given seconds of game time; a short real pause a frame
-    // lets socket replies in.
-    public bool Until(Func<bool> cond, float seconds = 5)
+    // Frames until cond holds, at most the given seconds of game time. A short real pause a frame
+    // lets socket replies in; Net waits in real time, for what the network brings.
+    public bool Until(Func<bool> cond, float seconds = 10, int pauseMs = 5)
     {
         return Call(() =>
         {
@@ -184,7 +193,7 @@ public sealed class GameHost
             {
                 if (cond()) return true;
                 PlayerLoop.Frame(Player.FrameTime);
-                Thread.Sleep(2);
+                Thread.Sleep(pauseMs);
             }
             return cond();
         });
