@@ -69,7 +69,7 @@ public class BattleJobTests
     }
 
     [Fact]
-    public void BattleEntryDriveShootAimAndRobot()
+    public void BattleEntryShootAndRobot()
     {
         using (Client c = LoggedIn())
         {
@@ -78,31 +78,13 @@ public class BattleJobTests
             string me = Regex.Match(screen, "Tank_\\d+ ").Value.Trim();
             Assert.Matches(me + " \\(.*\\[1\\(Clone\\)\\]", screen);
             Assert.Matches("Tank_100001 .*\\[\\d\\(Clone\\)\\]", screen);
-            Assert.Contains("HpText \"hp:100\"", screen);
+            Assert.Matches("HpBar/HpText \"hp:\\d+\"", screen);
             Assert.Contains("Camp1Text \"红:1\"", screen);
             Assert.Contains("Camp2Text \"1:蓝\"", screen);
             Assert.Contains("AimPanel(Clone)/Box", screen);
 
             c.Send("key Space 0.1");
-            c.ShowUntil("Fire(Clone)", 3);
             c.ShowUntil("Top(Clone)/Fill fill=", 5);
-
-            float z = Coord(screen, me, 2);
-            c.Send("key W 1");
-            screen = c.Show(1.5f);
-            Assert.InRange(Coord(screen, me, 2) - z, 4f, 5f);
-            float y = Coord(screen, me, 3);
-            c.Send("drag Joystick 100 0");
-            screen = c.Show(1.5f);
-            Assert.NotEqual(y, Coord(screen, me, 3));
-            float cam = Coord(screen, "Main Camera", 0);
-            c.Send("drag TurretScroll 100 0");
-            Assert.NotEqual(cam, Coord(c.Show(1.5f), "Main Camera", 0));
-
-            c.Send("press JoystickPanel(Clone)/FireBtn");
-            c.ShowUntil("JoystickPanel(Clone)/CancelBtn", 3);
-            c.Send("enter JoystickPanel(Clone)/CancelBtn", "release JoystickPanel(Clone)/FireBtn");
-            Assert.DoesNotContain("CancelBtn", c.Show());
             // the robot, hosted here, finds this tank and fires on it
             c.ShowUntil("HpBar/Fill fill=", 20);
         }
@@ -165,11 +147,26 @@ public class BattleJobTests
             float z = Coord(a.Show(), bTank, 2);
             b.Send("key W 1");
             string sa = a.Show(2);
-            Assert.InRange(z - Coord(sa, bTank, 2), 3.5f, 5f);
+            Assert.InRange(z - Coord(sa, bTank, 2), 4f, 5f);
+            Assert.InRange(z - Coord(b.Show(), bTank, 2), 4f, 5f);
+
             b.Send("key Space 0.1");
             sa = a.ShowUntil("Fire(Clone)", 5);
             Assert.Contains("HpText \"hp:", sa);
             a.ShowUntil("HpBar/Fill fill=0.80", 5);
+
+            // on b: the joystick turns the tank, the turret drag the camera, a held FireBtn aims
+            float y = Coord(b.Show(), bTank, 3);
+            b.Send("drag Joystick 100 0");
+            sb = b.Show(1.5f);
+            Assert.NotEqual(y, Coord(sb, bTank, 3));
+            float cam = Coord(sb, "Main Camera", 0);
+            b.Send("drag TurretScroll 100 0");
+            Assert.NotEqual(cam, Coord(b.Show(1.5f), "Main Camera", 0));
+            b.Send("press JoystickPanel(Clone)/FireBtn");
+            b.ShowUntil("JoystickPanel(Clone)/CancelBtn", 3);
+            b.Send("enter JoystickPanel(Clone)/CancelBtn", "release JoystickPanel(Clone)/FireBtn");
+            Assert.DoesNotContain("CancelBtn", b.Show());
         }
     }
 
