@@ -107,7 +107,7 @@ public class BattleJobTests
             Assert.Contains("ScoreText \"1胜 0负\"", screen);
             Assert.DoesNotContain("BattlePanel", screen);
             Assert.DoesNotContain("Tank_", screen);
-            Assert.DoesNotContain("PanelSceneMask", c.Show(2));
+            Assert.DoesNotContain("Mask/Panel", c.Show(2));
         }
     }
 
