@@ -5,16 +5,6 @@ using Xunit;
 // Jobs 9-18: the lobby, the room and the battle, with one client and with two.
 public class BattleJobTests
 {
-    static Client LoggedIn(params string[] adds)
-    {
-        var c = new Client(adds);
-        string account = c.Register(TestServer.NewAccount());
-        c.Send("click AlertPanel(Clone)/OkBtn");
-        c.Login(account);
-        c.ShowUntil("HomePanel(Clone)/PlayerBox/IDText");
-        return c;
-    }
-
     // From the home screen: a room of one, started; the battle has begun.
     static string StartAlone(Client c)
     {
@@ -37,8 +27,8 @@ public class BattleJobTests
     [Fact]
     public void LobbyAndRoomWithTwoPlayers()
     {
-        using (Client a = LoggedIn())
-        using (Client b = LoggedIn())
+        using (Client a = Client.LoggedIn())
+        using (Client b = Client.LoggedIn())
         {
             a.Send("click FightBtn");
             Assert.Matches("ReflashButton/Text \"刷新\\((29|30)s\\)\"", a.ShowUntil("ReflashButton/Text", 5));
@@ -71,7 +61,7 @@ public class BattleJobTests
     [Fact]
     public void BattleEntryShootAndRobot()
     {
-        using (Client c = LoggedIn())
+        using (Client c = Client.LoggedIn())
         {
             string screen = StartAlone(c);
             Assert.Contains(c.Lines(), l => l.Contains("播放背景音乐 Sound/6"));
@@ -93,7 +83,7 @@ public class BattleJobTests
     [Fact]
     public void GmWinShowsResultAndOkReturnsHome()
     {
-        using (Client c = LoggedIn("BattleGm"))
+        using (Client c = Client.LoggedIn("BattleGm"))
         {
             StartAlone(c);
             c.ShowUntil("PreparePanel(Clone)/Box2");
@@ -114,7 +104,7 @@ public class BattleJobTests
     [Fact]
     public void GmLoseShowsLostResult()
     {
-        using (Client c = LoggedIn("BattleGm"))
+        using (Client c = Client.LoggedIn("BattleGm"))
         {
             StartAlone(c);
             c.ShowUntil("PreparePanel(Clone)/Box2");
@@ -128,8 +118,8 @@ public class BattleJobTests
     [Fact]
     public void OtherPlayersTankMovesAndFiresThere()
     {
-        using (Client a = LoggedIn())
-        using (Client b = LoggedIn())
+        using (Client a = Client.LoggedIn())
+        using (Client b = Client.LoggedIn())
         {
             a.Send("click FightBtn");
             a.ShowUntil("CtrlBox/CreateButton");

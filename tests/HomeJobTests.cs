@@ -4,21 +4,10 @@ using Xunit;
 // Jobs 5-8 after a new account logs in.
 public class HomeJobTests
 {
-    static Client LoggedIn(out string account)
-    {
-        var c = new Client();
-        account = c.Register(TestServer.NewAccount());
-        c.Send("click AlertPanel(Clone)/OkBtn");
-        c.Login(account);
-        c.ShowUntil("HomePanel(Clone)/PlayerBox/IDText");
-        return c;
-    }
-
     [Fact]
     public void HomeShowsPlayerTanksAndButtons()
     {
-        string account;
-        using (Client c = LoggedIn(out account))
+        using (Client c = Client.LoggedIn())
         {
             string screen = c.ShowUntil("ShowingTank");
             Assert.Matches("IDText \"ID:\\d+\"", screen);
@@ -46,8 +35,7 @@ public class HomeJobTests
     [Fact]
     public void NewAccountSetsAName()
     {
-        string account;
-        using (Client c = LoggedIn(out account))
+        using (Client c = Client.LoggedIn())
         {
             string id = Regex.Match(c.ShowUntil("SetNamePanel"), "\"ID:(\\d+)\"").Groups[1].Value;
             Assert.Contains("SetNamePanel(Clone)/NameText \"player" + id + "\"", c.Show());
@@ -64,8 +52,7 @@ public class HomeJobTests
     [Fact]
     public void FirstStoryShowsEachTipThenCloses()
     {
-        string account;
-        using (Client c = LoggedIn(out account))
+        using (Client c = Client.LoggedIn())
         {
             string screen = c.Show(0);
             Assert.Contains("StoryPanel(Clone)/Text \"一九四二年春，战线推进到了平原。\"", screen);
@@ -80,8 +67,7 @@ public class HomeJobTests
     [Fact]
     public void StrengthenRaisesAStatUntilCoinRunsOut()
     {
-        string account;
-        using (Client c = LoggedIn(out account))
+        using (Client c = Client.LoggedIn())
         {
             c.Send("click TankBox/StrengthenBtn");
             string screen = c.ShowUntil("AttackBox/CostText");

@@ -113,7 +113,7 @@ public sealed class Client : IDisposable
         throw new Xunit.Sdk.XunitException("screen never showed '" + text + "':\n" + screen);
     }
 
-    // A new account registered and logged in: the home screen is up.
+    // A new account registered from the login screen; its alert is up.
     public string Register(string account)
     {
         ShowUntil("LoginBox/RegisterBtn");
@@ -123,6 +123,17 @@ public sealed class Client : IDisposable
             "click RegisterPanel(Clone)/RegisterBtn");
         ShowUntil("AlertPanel(Clone)/Text");
         return account;
+    }
+
+    // A client whose new account is logged in: the home screen is up.
+    public static Client LoggedIn(params string[] adds)
+    {
+        var c = new Client(adds);
+        string account = c.Register(TestServer.NewAccount());
+        c.Send("click AlertPanel(Clone)/OkBtn");
+        c.Login(account);
+        c.ShowUntil("HomePanel(Clone)/PlayerBox/IDText");
+        return c;
     }
 
     public void Login(string account, string pw = "pw")
