@@ -68,13 +68,12 @@ public class AIAgent : MonoBehaviour {
         int index = Random.Range(0, len);
 
         Transform point = patrolPoints[index];
-        // Both axes use the same range, from scale x to scale z. For example, scale x 5 and z 10
-        // add 5 to 10 on x and on z.
-        float x = (point.position.x + Random.Range(point.localScale.x, point.localScale.z));
-        float z = (point.position.z + Random.Range(point.localScale.x, point.localScale.z));
-        // GetHeight takes heightmap sample indices, and the world x and z are truncated and passed
-        // straight in as those indices.
-        float y = height + Terrain.activeTerrain.terrainData.GetHeight((int)x, (int)z); // 使用UnityEngine.AI寻路，y取用terrainData中的高度
+        // Scale x is the range on x and scale z the range on z, on both sides of the point. For
+        // example, scale x 5 and z 10 give x within 5 and z within 10 of it.
+        float x = (point.position.x + Random.Range(-point.localScale.x, point.localScale.x));
+        float z = (point.position.z + Random.Range(-point.localScale.z, point.localScale.z));
+        // SampleHeight takes the world position and gives the height above the terrain's own y.
+        float y = height + Terrain.activeTerrain.SampleHeight(new Vector3(x, 0, z)); // 使用UnityEngine.AI寻路，y取用地形中的高度
 
         Vector3 newPos = new Vector3(x, y, z);
         return newPos;

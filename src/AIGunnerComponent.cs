@@ -56,7 +56,8 @@ public class AIGunnerComponent : MonoBehaviour {
             tank.TurretSteer(dir, Time.deltaTime);
 
             // gun steer to zero
-            float gunX = tank.gun.localEulerAngles.x;
+            // Folded to -180..180, so an elevated gun gives a negative angle.
+            float gunX = Mathf.DeltaAngle(0, tank.gun.localEulerAngles.x);
             float sign = Mathf.Sign(gunX);
             tank.GunSteer(sign, Time.deltaTime);
         }

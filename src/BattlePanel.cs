@@ -68,7 +68,9 @@ public class BattlePanel : BasePanel {
 	}
 
 	public void OnTankAttacked(params object[] args)  {
-		ReflashPlayerHp();
+		if(myTank != null) {
+			ReflashPlayerHp();
+		}
 		ReflashCampInfo();
 		ReflashTopHp();
 	}
@@ -142,8 +144,8 @@ public class BattlePanel : BasePanel {
 		dict[playerID] = c;
 
 		c.nameText.text = namePrefix + entity.tankInfo.name;
-		// This reads myTank.camp, so the player's own tank must exist before any tags are made.
-		if(entity.camp == myTank.camp) {
+		// Without a tank of the player's own, every tag takes the other camp's colour.
+		if(myTank != null && entity.camp == myTank.camp) {
 			c.nameText.color = sameCampColor;
 		} else {
 			c.nameText.color = diffCampColor;

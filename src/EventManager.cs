@@ -11,6 +11,8 @@ public class EventManager
 {
     private static Dictionary<string, List<EventHandle>> handles = null;
     private static Queue<EventHandle> queue;
+    // Fire also runs on socket threads, so the listener lists are only read and changed under this lock.
+    private static readonly object handlesLock = new object();
     static private bool isInited = false;
     public static void Init()
     {
@@ -28,19 +30,22 @@ public class EventManager
     /// </summary>
     public static void AddListener(string ev, object obj, EventListener listener, bool isOnce = false)
     {
-        if (handles.ContainsKey(ev) == false)
+        lock (handlesLock)
         {
-            handles[ev] = new List<EventHandle>();
+            if (handles.ContainsKey(ev) == false)
+            {
+                handles[ev] = new List<EventHandle>();
+            }
+            List<EventHandle> evList = handles[ev];
+            EventHandle evHandle = new EventHandle();
+
+            evHandle.weakObjRef = new WeakReference(obj);
+            evHandle.listener = listener;
+            evHandle.isOnce = isOnce;
+            evList.Add(evHandle);
+
+            return;
         }
-        List<EventHandle> evList = handles[ev];
-        EventHandle evHandle = new EventHandle();
-
-        evHandle.weakObjRef = new WeakReference(obj);
-        evHandle.listener = listener;
-        evHandle.isOnce = isOnce;
-        evList.Add(evHandle);
-
-        return;
     }
     /// <summary>
     /// Removes at most one entry, the most recently added match. The event key is dropped once its
@@ -48,34 +53,40 @@ public class EventManager
     /// </summary>
     public static void RemoveListener(string ev, object obj, EventListener listener)
     {
-        if (handles.ContainsKey(ev) == false)
+        lock (handlesLock)
         {
+            if (handles.ContainsKey(ev) == false)
+            {
+                return;
+            }
+            List<EventHandle> evList = handles[ev];
+            for (int i = evList.Count - 1; i >= 0; --i)
+            {
+                EventHandle evHandle = evList[i];
+                if (evHandle.weakObjRef.Target == obj && evHandle.listener == listener)
+                {
+                    evList.RemoveAt(i);
+                    break;
+                }
+            }
+            if (evList.Count <= 0)
+            {
+                handles.Remove(ev);
+            }
             return;
         }
-        List<EventHandle> evList = handles[ev];
-        for (int i = evList.Count - 1; i >= 0; --i)
-        {
-            EventHandle evHandle = evList[i];
-            if (evHandle.weakObjRef.Target == obj && evHandle.listener == listener)
-            {
-                evList.RemoveAt(i);
-                break;
-            }
-        }
-        if (evList.Count <= 0)
-        {
-            handles.Remove(ev);
-        }
-        return;
     }
     public static void RemoveAll(string ev)
     {
-        if (handles.ContainsKey(ev) == false)
+        lock (handlesLock)
         {
+            if (handles.ContainsKey(ev) == false)
+            {
+                return;
+            }
+            handles.Remove(ev);
             return;
         }
-        handles.Remove(ev);
-        return;
     }
     /// <summary>
     /// Runs listeners synchronously on the main thread; from any other thread it queues them for
@@ -84,61 +95,72 @@ public class EventManager
     /// </summary>
     public static void Fire(string ev, params object[] para)
     {
-        if (handles.ContainsKey(ev) == false)
+        lock (handlesLock)
         {
-            return;
-        }
-        List<EventHandle> evList = handles[ev];
-        for (int i = evList.Count - 1; i >= 0; --i)
-        {
-            EventHandle evHandle = evList[i];
-            // Equals(null) catches destroyed Unity objects whose managed wrapper is still
-            // reachable.
-            if (evHandle.weakObjRef.Target == null || evHandle.weakObjRef.Target.Equals(null) == true)
+            if (handles.ContainsKey(ev) == false)
             {
-                evList.RemoveAt(i);
-                continue;
+                return;
             }
-            if (evHandle.listener == null)
+            List<EventHandle> evList = handles[ev];
+            for (int i = evList.Count - 1; i >= 0; --i)
             {
-                continue;
-            }
-            if (System.Threading.Thread.CurrentThread == Main.inst.mainThread)
-            {
-                evHandle.listener(para);
-            }
-            else
-            {
-                // Each call queues its own copy, so two events queued before a frame keep their own para.
-                EventHandle queued = new EventHandle();
-                queued.weakObjRef = evHandle.weakObjRef;
-                queued.listener = evHandle.listener;
-                queued.para = para;
-                lock (queue)
+                // A listener may have removed others, which shortens the list.
+                if (i >= evList.Count)
                 {
-                    queue.Enqueue(queued);
+                    continue;
+                }
+                EventHandle evHandle = evList[i];
+                // Equals(null) catches destroyed Unity objects whose managed wrapper is still
+                // reachable.
+                if (evHandle.weakObjRef.Target == null || evHandle.weakObjRef.Target.Equals(null) == true)
+                {
+                    evList.RemoveAt(i);
+                    continue;
+                }
+                if (evHandle.listener == null)
+                {
+                    continue;
+                }
+                if (System.Threading.Thread.CurrentThread == Main.inst.mainThread)
+                {
+                    evHandle.listener(para);
+                }
+                else
+                {
+                    // Each call queues its own copy, so two events queued before a frame keep their own para.
+                    EventHandle queued = new EventHandle();
+                    queued.weakObjRef = evHandle.weakObjRef;
+                    queued.listener = evHandle.listener;
+                    queued.para = para;
+                    lock (queue)
+                    {
+                        queue.Enqueue(queued);
+                    }
+                }
+
+                if (evHandle.isOnce == true)
+                {
+                    evList.Remove(evHandle);
                 }
             }
-
-            if (evHandle.isOnce == true)
+            if (evList.Count <= 0)
             {
-                evList.RemoveAt(i);
+                handles.Remove(ev);
             }
+            return;
         }
-        if (evList.Count <= 0)
-        {
-            handles.Remove(ev);
-        }
-        return;
     }
     public static int GetHandleCount(string ev)
     {
-        if (handles.ContainsKey(ev) == false)
+        lock (handlesLock)
         {
-            return 0;
+            if (handles.ContainsKey(ev) == false)
+            {
+                return 0;
+            }
+            List<EventHandle> evList = handles[ev];
+            return evList.Count;
         }
-        List<EventHandle> evList = handles[ev];
-        return evList.Count;
     }
     /// <summary>
     /// Call once per frame on the main thread; it drains everything queued by other threads.

@@ -194,7 +194,8 @@ public class HomePanel:BasePanel
             GameObject.DestroyImmediate(go);
         }
 
-        int n = tankDatas.Length;
+        // An info reply may carry no tank array; then every slot is locked.
+        int n = tankDatas == null ? 0 : tankDatas.Length;
         for (int i = 0; i < n; i++)
         {
             home.TankData td = tankDatas[i];

@@ -65,7 +65,8 @@ public static class InputManager
             FireButtonEvent(EVENT_FIRE);
         }
 
-        if (Input.GetKey(KeyCode.M))
+        // Toggles once per press of M, however long it is held.
+        if (Input.GetKeyDown(KeyCode.M))
         {
             isKeyAimState = !isKeyAimState;
             if (isKeyAimState)

@@ -31,6 +31,8 @@ public static class NetManager
 	static Queue<ByteArray> writeQueue = null;
 	static bool isConnecting = false;
 	static bool isClosing = false;
+	// The reason of a deferred Close, fired once SendCallback closes the socket.
+	static string closeReason = "";
 	public static bool isUsePing = false;
 	static float lastPingTime = 0f;
 	static float lastPongTime = 0f;
@@ -89,14 +91,15 @@ public static class NetManager
 	{
         IPHostEntry ihe = Dns.GetHostEntry(host);
         IPAddress[] v = ihe.AddressList;
-		IPAddress ip = v[0];
+		// The socket is IPv4 only, so the first IPv4 address is taken.
+		IPAddress ip = v.First(a => a.AddressFamily == AddressFamily.InterNetwork);
 		string str = ip.ToString();
 		return str;
     }
 
 	/// <summary>
 	/// A second call while connected or connecting is ignored. A host that does not contain a
-	/// dotted IPv4 address is resolved by DNS, and the first address is used.
+	/// dotted IPv4 address is resolved by DNS, and the first IPv4 address is used.
 	/// </summary>
 	public static void Connect(string host, int port)
 	{
@@ -114,7 +117,6 @@ public static class NetManager
 		// the pong timeout does not fire at once.
 		InitState();
 		socket.NoDelay = true;
-		isConnecting = true;
 
 		string ip = host;
 		Regex r = new Regex(@"((?:(?:25[0-5]|2[0-4]\d|((1\d{2})|([1-9]?\d)))\.){3}(?:25[0-5]|2[0-4]\d|((1\d{2})|([1-9]?\d))))");
@@ -122,6 +124,8 @@ public static class NetManager
         {
 			ip = host2ip(host);
         }
+		// Set after the lookup, so a lookup that throws does not refuse every later Connect.
+		isConnecting = true;
 
 		socket.BeginConnect(ip, port, ConnectCallback, socket);
 	}
@@ -210,6 +214,7 @@ public static class NetManager
 		if (writeQueue.Count > 0)
 		{
 			isClosing = true;
+			closeReason = reason;
 		}
 		else
 		{
@@ -300,6 +305,7 @@ public static class NetManager
 		else if (isClosing)
 		{
 			socket.Close();
+			EventManager.Fire(EVENT_CONNECT_CLOSE, closeReason);
 		}
 	}
 
@@ -328,6 +334,11 @@ public static class NetManager
 		catch (SocketException e)
 		{
 			Debug.Log("Socket Receive fail" + e.ToString());
+			// OperationAborted is this client's own Close, which has fired its event already.
+			if (e.SocketErrorCode != SocketError.OperationAborted)
+			{
+				EventManager.Fire(EVENT_CONNECT_CLOSE, e.ToString());
+			}
 		}
 	}
 
@@ -357,6 +368,7 @@ public static class NetManager
 		if (protoName == string.Empty)
 		{
 			Debug.Log("OnReceiveData MsgBase.DecodeName fail");
+			Close("协议名解析错误");
 			return;
 		}
 		// A name running past the frame's length means the framing is lost, so the connection is

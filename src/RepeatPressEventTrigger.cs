@@ -38,15 +38,16 @@ public class RepeatPressEventTrigger : MonoBehaviour
 
     public void OnPointerUp(PointerEventData eventData)
     {
-        isDown = false;
+        // A press abandoned by leaving is no click; a hold still ends with onRelease.
         if (isHolding)
         {
             onRelease.Invoke();
         }
-        else
+        else if (isDown)
         {
             onClick.Invoke();
         }
+        isDown = false;
     }
 
     /// <summary>

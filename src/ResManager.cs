@@ -64,6 +64,11 @@ public class ResManager
         if (r.asset == false)
         {
             Debug.LogError(string.Format("Load Res Fail, because !r.asset. path={0} ", path));
+            loadinglist[path]--;
+            if (loadinglist[path] <= 0)
+            {
+                loadinglist.Remove(path);
+            }
             if (obj != null && finish != null)
                 finish(null, path);
             yield break;
@@ -81,7 +86,7 @@ public class ResManager
         }
         // Cancels are matched against loads. With two loads and one cancel, the first to finish is
         // kept but its count is taken back and the second adds one, leaving a count of 1. With one
-        // load and one cancel, the asset is unloaded at once.
+        // load and one cancel, the asset is unloaded at once, unless an earlier load still holds it.
         bool needUnload = (loadingCount <= cancelCount);
         loadinglist[path]--;
         if (loadinglist[path] <= 0)
@@ -99,7 +104,8 @@ public class ResManager
 
         if (needUnload == true)
         {
-            DoUnload(r.asset);
+            if (reslist.ContainsKey(path) == false)
+                DoUnload(r.asset);
             Debug.Log("ResManager 卸载资源(加载被打断) " + path);
             if (obj != null && finish != null)
                 finish(null, path);
@@ -185,10 +191,11 @@ public class ResManager
     }
     public static void DoUnload(UnityEngine.Object res)
     {
-        // Resources.UnloadAsset does not accept GameObjects, so prefabs are destroyed instead.
+        // Resources.UnloadAsset does not accept GameObjects, and destroying a prefab asset is refused,
+        // so unused assets are unloaded instead, which frees the prefab once nothing holds it.
         if (res.GetType() == typeof(GameObject))
         {
-            UnityEngine.Object.DestroyImmediate(res);
+            Resources.UnloadUnusedAssets();
         }
         else
         {

@@ -94,11 +94,13 @@ public class SyncTank : BaseTank
     {
         if(syncQueue.Count > SKIP_THRESHOLD)
         {
-            // The skipped entries keep no cached pose. Only the entries dequeued below are
-            // interpolated.
+            // The last skipped entry becomes the current one, so it gets its pose cached too; the
+            // next interpolation starts from it.
             while(syncQueue.Count > SKIP_THRESHOLD)
             {
                 syncInfo = syncQueue.Dequeue();
+                syncInfo.posCache = new Vector3(syncInfo.msg.x, syncInfo.msg.y, syncInfo.msg.z);
+                syncInfo.rotCache = Quaternion.Euler(syncInfo.msg.ex, syncInfo.msg.ey, syncInfo.msg.ez);
             }
         }
         if(syncQueue.Count > ACCELERATE_THRESHOLD)

@@ -19,11 +19,11 @@ public class BattleRuleTests : GameTest
         };
     }
 
-    static void Enter(bool startFirst = false)
+    static void Enter(bool startFirst = false, int me = 123)
     {
         H.Do(() =>
         {
-            LoginManager.playerID = 123;
+            LoginManager.playerID = me;
             Deliver(new battle.MsgEnterBattle { tanks = new[] { Info(123, 1, -20, 0), Info(456, 2, 20, 180) } });
             if (startFirst) Deliver(new battle.MsgStartBattle());
         });
@@ -104,6 +104,17 @@ public class BattleRuleTests : GameTest
         float fired = H.Call(() => Me().lastFireTime);
         H.Do(() => Part<RepeatPressEventTrigger>(PanelManager.GetPanel<JoystickPanel>(), "FireBtn").OnPointerUp(data));
         Assert.True(H.Call(() => Me().lastFireTime > fired && Camera.main.fieldOfView == 60));
+
+        // M held down aims once; the next press goes back
+        H.Do(() => Input.SetKey(KeyCode.M, true));
+        Assert.True(H.Until(() => Camera.main.fieldOfView == 15, 1.5f));
+        H.Frames(10);
+        Assert.Equal(15, H.Call(() => Camera.main.fieldOfView));
+        H.Do(() => Input.SetKey(KeyCode.M, false));
+        H.Frames(1);
+        H.Do(() => Input.SetKey(KeyCode.M, true));
+        Assert.True(H.Until(() => Camera.main.fieldOfView == 60, 1.5f));
+        H.Do(() => Input.SetKey(KeyCode.M, false));
     }
 
     [Fact]
@@ -124,6 +135,8 @@ public class BattleRuleTests : GameTest
         });
         H.Frames(1);
         Assert.Equal(11, H.Call(queued));
+        // the catch-up starts from the last skipped pose, not from the origin
+        Assert.Equal(20, H.Call(() => Bot().transform.position.z), 3);
         int fast = H.Call(framesToNext);
         H.Until(() => queued() <= 5);
         Assert.True(fast < H.Call(framesToNext));
@@ -206,6 +219,20 @@ public class BattleRuleTests : GameTest
             Assert.Null(H.Call(() => AlertText()));
             Assert.Null(H.Call(() => PanelManager.GetPanel<BattlePanel>()));
         }
+    }
+
+    [Fact]
+    public void WithoutATankOfTheirOwnThePlayerStillSeesTagsAndCounts()
+    {
+        Enter(me: 789);
+        H.Frames(2);
+        H.Do(() => Deliver(new sync.MsgHit { playerID = 123, targetID = 456, hp = 0, damage = 100 }));
+        H.Do(() =>
+        {
+            BattlePanel p = PanelManager.GetPanel<BattlePanel>();
+            Assert.Equal(2, p.skin.transform.Cast<Transform>().Count(t => t.name == "Top(Clone)"));
+            Assert.Equal("0:蓝", Part<Text>(p, "CampInfo/Camp2Text").text);
+        });
     }
 
     class TestEffect : ImageEffectBase

@@ -1,6 +1,8 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
+using System.Net;
+using System.Net.Sockets;
 using System.Threading;
 using UnityEngine;
 using UnityEngine.UI;
@@ -154,6 +156,45 @@ public class NetRuleTests : GameTest
         H.Do(() => NetManager.Close("测试"));
         Assert.True(H.Net(() => AlertText() == "连接失败或断开了"));
         H.Do(() => Click<AlertPanel>("OkBtn"));
+
+        using (var peer = new Peer(H))
+        {
+            peer.Reset();
+            Assert.True(H.Net(() => AlertText() == "连接失败或断开了"));
+        }
+        H.Do(() => Click<AlertPanel>("OkBtn"));
+
+        // a far end that reads nothing yet, so the sends queue and the close waits for them
+        var listener = new TcpListener(IPAddress.Loopback, 0);
+        listener.Start();
+        H.Do(() => NetManager.Connect("127.0.0.1", ((IPEndPoint)listener.LocalEndpoint).Port));
+        using (Socket far = listener.AcceptSocket())
+        {
+            Assert.True(H.Net(() => NetManager.GetStatus() == NetManager.STATUS_CONNECTED));
+            H.Do(() =>
+            {
+                for (int i = 0; i < 300; i++) NetManager.Send(new home.MsgGenName { name = new string('x', 60000) });
+                NetManager.Close("测试");
+            });
+            Assert.Equal(NetManager.STATUS_CLOSING, H.Call(() => NetManager.GetStatus()));
+            new Thread(() =>
+            {
+                var buf = new byte[65536];
+                try { while (far.Receive(buf) > 0) { } }
+                catch (SocketException) { }
+            }) { IsBackground = true }.Start();
+            Assert.True(H.Net(() => AlertText() == "连接失败或断开了"));
+        }
+        listener.Stop();
+        H.Do(() => Click<AlertPanel>("OkBtn"));
+    }
+
+    [Fact]
+    public void ALookupThatFailsLeavesTheNextConnectFree()
+    {
+        Assert.ThrowsAny<SocketException>(() => H.Do(() => NetManager.Connect("nosuch.invalid", TestServer.Port)));
+        H.Do(() => LoginManager.Connect());
+        Assert.True(H.Net(() => NetManager.GetStatus() == NetManager.STATUS_CONNECTED));
     }
 
     [Fact]

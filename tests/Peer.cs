@@ -34,6 +34,13 @@ public sealed class Peer : IDisposable
 
     public void Write(byte[] bytes) { socket.Send(bytes); }
 
+    // The connection fails: a reset instead of a close.
+    public void Reset()
+    {
+        socket.LingerState = new LingerOption(true, 0);
+        socket.Close();
+    }
+
     public int Count(string name)
     {
         lock (received) return received.Count(m => m._cmd == name);

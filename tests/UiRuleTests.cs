@@ -103,6 +103,17 @@ public class UiRuleTests : GameTest
             Assert.Equal(new[] { 0f, 1, 0, 0, 0 }, Enumerable.Range(0, 5).Select(sel));
             Assert.Equal("45", Part<Text>(p, "TankBox/AttackText").text);
         });
+
+        // an info reply without a tank array locks every slot
+        H.Do(() => PanelManager.GetPanel<HomePanel>().Reflash(new home.MsgGetInfo { playerID = 5, storyTime = msg.storyTime }));
+        H.Frames(2);
+        H.Do(() =>
+        {
+            HomePanel p = PanelManager.GetPanel<HomePanel>();
+            Transform content = p.skin.transform.Find("PlayerBox/ScrollView/Viewport/Content");
+            Assert.Equal(Enumerable.Repeat("lock", 5), Enumerable.Range(0, 5).Select(i => content.Find(i.ToString()).GetComponent<Image>().sprite.name));
+            Assert.Equal("再打几场，三月六日会有新的命令", Part<Text>(p, "TipBox/TipText").text);
+        });
     }
 
     [Fact]
@@ -124,7 +135,8 @@ public class UiRuleTests : GameTest
             Assert.Equal(1, ResManager.reslist[path].count);
             ResManager.Unload(path);
             Assert.False(ResManager.reslist.ContainsKey(path));
-            Assert.True(got[0] == null);
+            // the prefab asset is let go, not destroyed
+            Assert.True(got[0] != null);
 
             ResManager.LoadPrefab(path, Main.inst, done);
             ResManager.Unload(path);
@@ -144,6 +156,28 @@ public class UiRuleTests : GameTest
             Assert.True(got[3] != null && got[4] != null);
             Assert.Equal(1, ResManager.reslist[path].count);
             ResManager.Unload(path);
+        });
+
+        // a load cancelled while an earlier one holds the asset leaves that asset loaded
+        const string table = "CfgJson/Tank";
+        var texts = new List<TextAsset>();
+        Action<TextAsset, string> read = (t, p) => texts.Add(t);
+        H.Do(() => ResManager.LoadTextAsset(table, Main.inst, read));
+        Assert.True(H.Until(() => texts.Count == 1));
+        H.Do(() =>
+        {
+            ResManager.LoadTextAsset(table, Main.inst, read);
+            ResManager.Unload(table);
+        });
+        Assert.True(H.Until(() => texts.Count == 2));
+        H.Do(() => ResManager.LoadTextAsset(table, Main.inst, read));
+        Assert.True(H.Until(() => texts.Count == 3));
+        H.Do(() =>
+        {
+            Assert.Same(texts[0], texts[2]);
+            Assert.Equal(2, ResManager.reslist[table].count);
+            ResManager.Unload(table);
+            ResManager.Unload(table);
         });
     }
 

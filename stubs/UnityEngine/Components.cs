@@ -102,12 +102,10 @@ namespace UnityEngine
     {
         public TerrainData terrainData;
         public static Terrain activeTerrain { get { return null; } }
+        public float SampleHeight(Vector3 worldPosition) { return 0; }
     }
 
-    public class TerrainData : Object
-    {
-        public float GetHeight(int x, int y) { return 0; }
-    }
+    public class TerrainData : Object { }
 
     public enum RigidbodyConstraints { None = 0, FreezeAll = 126 }
 

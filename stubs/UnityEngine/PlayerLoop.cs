@@ -278,15 +278,19 @@ namespace UnityEngine
     public static class Input
     {
         static readonly HashSet<KeyCode> held = new HashSet<KeyCode>();
+        static readonly Dictionary<KeyCode, int> downFrame = new Dictionary<KeyCode, int>();
 
-        // Host side: holds or releases a key.
+        // Host side, between frames: holds or releases a key.
         public static void SetKey(KeyCode key, bool down)
         {
-            if (down) held.Add(key);
-            else held.Remove(key);
+            if (down && held.Add(key)) downFrame[key] = Time.frameCount + 1;
+            if (!down) held.Remove(key);
         }
 
         public static bool GetKey(KeyCode key) { return held.Contains(key); }
+
+        // Only in the first frame the key is held.
+        public static bool GetKeyDown(KeyCode key) { return held.Contains(key) && downFrame[key] == Time.frameCount; }
 
         // Arrows and WASD, -1, 0 or 1.
         public static float GetAxis(string axisName)

@@ -55,6 +55,12 @@ namespace UnityEngine
             }
         }
 
+        // The stand-in keeps what it has read, as it can't tell which assets are still held.
+        public static AsyncOperation UnloadUnusedAssets()
+        {
+            return new AsyncOperation { doneFrame = Time.frameCount };
+        }
+
         static Object Load(string path, Type type)
         {
             string key = type.Name + ":" + path;
