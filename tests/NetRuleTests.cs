@@ -161,8 +161,8 @@ public class NetRuleTests : GameTest
         {
             peer.Reset();
             Assert.True(H.Net(() => AlertText() == "连接失败或断开了"));
+            H.Do(() => Click<AlertPanel>("OkBtn"));
         }
-        H.Do(() => Click<AlertPanel>("OkBtn"));
 
         // a far end that reads nothing yet, so the sends queue and the close waits for them
         var listener = new TcpListener(IPAddress.Loopback, 0);
@@ -217,8 +217,8 @@ public class NetRuleTests : GameTest
             {
                 Assert.True(H.Until(() => AlertText() == "连接失败或断开了", 6));
                 Assert.InRange(peer.Count("sys.MsgPing"), 3, 5);
+                H.Do(() => Click<AlertPanel>("OkBtn"));
             }
-            H.Do(() => Click<AlertPanel>("OkBtn"));
         }
         finally
         {

@@ -11,12 +11,14 @@ public sealed class Peer : IDisposable
 {
     readonly TcpListener listener = new TcpListener(IPAddress.Loopback, 0);
     readonly List<MsgBase> received = new List<MsgBase>();
+    readonly GameHost host;
     Socket socket;
     public Func<MsgBase, MsgBase> reply = m => null;
 
     // NetManager connects to a new peer, on the game's thread.
     public Peer(GameHost host)
     {
+        this.host = host;
         listener.Start();
         int port = ((IPEndPoint)listener.LocalEndpoint).Port;
         host.Do(() => NetManager.Connect("127.0.0.1", port));
@@ -76,8 +78,10 @@ public sealed class Peer : IDisposable
         return true;
     }
 
+    // The game leaves first, back to login, so this end's close reaches no live connection.
     public void Dispose()
     {
+        host.Do(() => LoginManager.Open());
         socket.Close();
         listener.Stop();
     }
