@@ -30,8 +30,8 @@ public class ResultPanel : BasePanel {
 
 		okBtn.onClick.AddListener(OnOkClick);
 
-		// This requires the player's tank to still exist when the result arrives.
-		if(msg.winCamp == TankManager.GetPlayerTank().camp) {
+		// Without a tank of the player's own, the battle shows as lost.
+		if(TankManager.GetPlayerTank() != null && msg.winCamp == TankManager.GetPlayerTank().camp) {
 			winImage.gameObject.SetActive(true);
 			lostImage.gameObject.SetActive(false);
 		} else {

@@ -232,7 +232,10 @@ public class BattleRuleTests : GameTest
             BattlePanel p = PanelManager.GetPanel<BattlePanel>();
             Assert.Equal(2, p.skin.transform.Cast<Transform>().Count(t => t.name == "Top(Clone)"));
             Assert.Equal("0:蓝", Part<Text>(p, "CampInfo/Camp2Text").text);
+            Deliver(new battle.MsgBattleResult { winCamp = 1, coin = 100 });
         });
+        Assert.True(H.Until(() => Shown<ResultPanel>()));
+        Assert.Equal("100", H.Call(() => Part<Text>(PanelManager.GetPanel<ResultPanel>(), "CoinText").text));
     }
 
     class TestEffect : ImageEffectBase
