@@ -2,7 +2,7 @@ using System.Globalization;
 using System.Text.RegularExpressions;
 using Xunit;
 
-// Jobs 9-18: the lobby, the room and the battle, with one client and with two.
+// The lobby, the room and the battle, with one client and with two.
 public class BattleJobTests
 {
     // From the home screen: a room of one, started; the battle has begun.

@@ -1,7 +1,7 @@
 using System.Text.RegularExpressions;
 using Xunit;
 
-// Jobs 5-8 after a new account logs in.
+// The home screen, name, story and strengthen after a new account logs in.
 public class HomeJobTests
 {
     [Fact]

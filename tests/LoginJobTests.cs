@@ -2,7 +2,7 @@ using System.Net;
 using System.Net.Sockets;
 using Xunit;
 
-// Jobs 1-4, each from README's start: example/ against the server stand-in.
+// Start-up, register, log in, kick and disconnect, each from README's start: example/ against the server stand-in.
 public class LoginJobTests
 {
     static int ClosedPort()
