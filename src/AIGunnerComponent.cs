@@ -26,7 +26,7 @@ public class AIGunnerComponent : MonoBehaviour {
         // 瞄准目标后轻微偏移
         if (agent.target != null) {
             // 目标中心
-            Vector3 targetPos = agent.target.transform.position + Vector3.up*1.5f;
+            Vector3 targetPos = agent.target.transform.position + Vector3.up*BaseTank.OrdinaryHeight;
             // 距离
             float dis = Vector3.Distance(tank.transform.position, agent.target.transform.position);
             // The error grows with distance. At 50 units with an offset of 0.2, the aim point

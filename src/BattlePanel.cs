@@ -168,7 +168,7 @@ public class BattlePanel : BasePanel {
 
 		Vector3 point = Camera.main.transform.position;
 		// The ray aims 1.5 units above the tank's root, at the body rather than the ground.
-		Vector3 pos = bt.transform.position + Vector3.up * 1.5f;
+		Vector3 pos = bt.transform.position + Vector3.up * BaseTank.OrdinaryHeight;
 
 		Vector3 vec = pos - point;
 
