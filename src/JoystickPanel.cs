@@ -44,12 +44,12 @@ public class JoystickPanel : BasePanel {
 
 		scrollTip.gameObject.SetActive(false);
 
-		RepeatPressEventTrigger okTrigger = fireBtn.GetComponent<RepeatPressEventTrigger>();
+		RepeatPressEventTrigger fireTrigger = fireBtn.GetComponent<RepeatPressEventTrigger>();
 		RepeatPressEventTrigger cancelTrigger = cancelBtn.GetComponent<RepeatPressEventTrigger>();
 
-		okTrigger.onClick.AddListener(OnFireClick);
-		okTrigger.onHold.AddListener(OnFireHold);
-		okTrigger.onRelease.AddListener(OnFireRelease);
+		fireTrigger.onClick.AddListener(OnFireClick);
+		fireTrigger.onHold.AddListener(OnFireHold);
+		fireTrigger.onRelease.AddListener(OnFireRelease);
 		cancelTrigger.onEnter.AddListener(OnCancelEnter);
 
 		// ChangeMod can be called before the skin exists. In that case it only caches the mode,

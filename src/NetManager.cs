@@ -386,8 +386,8 @@ public static class NetManager
         readBuff.readIdx += bodyCount;
 		readBuff.CheckAndMoveBytes();
 		//分发消息
-		string msgName = GetMsgEventName(protoName);
-		EventManager.Fire(msgName, msgBase);
+		string evName = GetMsgEventName(protoName);
+		EventManager.Fire(evName, msgBase);
 		//继续读取消息
 		if (readBuff.length > 2)
 		{

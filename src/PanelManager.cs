@@ -60,9 +60,9 @@ public static class PanelManager
 
         ResManager.LoadPrefab(Global.panelLoading, Main.inst, onMaskLoaded);
         ResManager.LoadPrefab(Global.sceneLoading, Main.inst, onSceneMaskLoaded);
-        ResManager.LoadRuntimeAnimatorController(Global.panelScaleAni, Main.inst, onScaleAniLoaded);
-        // Shares the scale callback, which tells the two controllers apart by path.
-        ResManager.LoadRuntimeAnimatorController(Global.panelRightAni, Main.inst, onScaleAniLoaded);
+        ResManager.LoadRuntimeAnimatorController(Global.panelScaleAni, Main.inst, onAniCtrlLoaded);
+        // Shares the callback, which tells the two controllers apart by path.
+        ResManager.LoadRuntimeAnimatorController(Global.panelRightAni, Main.inst, onAniCtrlLoaded);
     }
 
     static void onSceneMaskLoaded(GameObject skin, string path)
@@ -88,7 +88,7 @@ public static class PanelManager
         onLoaded();
     }
 
-    static void onScaleAniLoaded(RuntimeAnimatorController controller, string path)
+    static void onAniCtrlLoaded(RuntimeAnimatorController controller, string path)
     {
         if (path == Global.panelScaleAni) scaleAniCtrl = controller;
         if (path == Global.panelRightAni) rightAniCtrl = controller;
