@@ -13,14 +13,14 @@ public class SyncManager {
 	}
 
 	public static void OnEventTankDie(params object[] para) {
-		// The listener reads index 0 as attacker and index 1 as target. The checks below compare
+		// BaseTank fires index 0 as the dead tank and index 1 as its attacker. The checks below compare
 		// each index against this client's player.
-		int attackerID = (int)para[0];
-		int targetID = (int)para[1];
-		if(targetID == LoginManager.playerID) {
+		int targetID = (int)para[0];
+		int attackerID = (int)para[1];
+		if(attackerID == LoginManager.playerID) {
 			PanelManager.Open<KillPanel>();
 		}
-		if(attackerID == LoginManager.playerID) {
+		if(targetID == LoginManager.playerID) {
 			PanelManager.Open<DiePanel>();
 		}
 	}
