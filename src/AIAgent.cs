@@ -62,7 +62,6 @@ public class AIAgent : MonoBehaviour {
         }
         int len = patrolPoints.Length;
         // 随机找个点，点位置在巡逻范围(中心点,巡逻范围X,巡逻范围Y)
-        TerrainData terrainData = Terrain.activeTerrain.terrainData;
         float height = Terrain.activeTerrain.transform.position.y;
 
         int index = Random.Range(0, len);
@@ -143,15 +142,15 @@ public class AIAgent : MonoBehaviour {
     private void SearchWithoutTarget() {
         // Compares raw hp values, so the visible enemy with the fewest hit points wins. Ties keep
         // the first one found.
-        float minHpPct = float.MaxValue;
+        float minHp = float.MaxValue;
         Dictionary<int, BaseTank> tanks = TankManager.GetTanks();
         foreach (BaseTank tank in tanks.Values) {
             if (tank == null) { continue; }
             if (tank.camp == this.tank.camp) { continue; } // 同阵营
             if (tank.IsDie()) { continue; } // 死亡状态
             if (!this.IsInSign(tank.transform.position)) { continue; }
-            if (minHpPct > tank.hp) {
-                minHpPct = tank.hp;
+            if (minHp > tank.hp) {
+                minHp = tank.hp;
                 target = tank;
                 findTargetTime = Time.time;
             }

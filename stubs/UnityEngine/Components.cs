@@ -100,12 +100,9 @@ namespace UnityEngine
     // no terrain is loaded
     public class Terrain : Behaviour
     {
-        public TerrainData terrainData;
         public static Terrain activeTerrain { get { return null; } }
         public float SampleHeight(Vector3 worldPosition) { return 0; }
     }
-
-    public class TerrainData : Object { }
 
     public enum RigidbodyConstraints { None = 0, FreezeAll = 126 }
 
